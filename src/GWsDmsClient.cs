@@ -312,7 +312,8 @@ namespace Telvovio.WsDms.Client
             DateTime dtWrite;
             if (!moWsDms.WsDownload(msTicket, sRemoteFolder, Files[i], 0, 0, out data, out nSize, out dtWrite, out msErrorText))
               return false;
-            if (File.GetLastWriteTime(sLocalFile) >= dtWrite)
+            // Local file times may keep less than the server's precision.
+            if ((dtWrite - File.GetLastWriteTime(sLocalFile)).TotalSeconds < 1)
               continue;
           }
           string sTarget = doDecrypt ? Path.GetTempFileName() : sLocalFile;

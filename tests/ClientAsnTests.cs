@@ -82,11 +82,14 @@ namespace Telvovio.WsDms.Tests
       Assert.Equal("content of 2.txt", File.ReadAllText(Stored("set/2.txt")));
 
       Run(d => moClient.DownloadFilesSetAsn(Path.Combine(msLocal, "sub"), "set", names, d));
-      Assert.Equal("content of 1.txt", File.ReadAllText(Path.Combine(msLocal, "sub", "1.txt")));
+      string sOne = Path.Combine(msLocal, "sub", "1.txt");
+      DateTime dtUpToDate = File.GetLastWriteTime(sOne);
+      Assert.Equal("content of 1.txt", File.ReadAllText(sOne));
       LocalFiles("sub/1.txt", "sub/2.txt");
+      File.SetLastWriteTime(sOne, dtUpToDate);
       File.SetLastWriteTime(Path.Combine(msLocal, "sub", "2.txt"), DateTime.Now.AddDays(-1));
       Run(d => moClient.DownloadFilesSetAsn(Path.Combine(msLocal, "sub"), "set", names, true, true, false, null, d));
-      Assert.Equal("content of sub/1.txt", File.ReadAllText(Path.Combine(msLocal, "sub", "1.txt")));
+      Assert.Equal("content of sub/1.txt", File.ReadAllText(sOne));
       Assert.Equal("content of 2.txt", File.ReadAllText(Path.Combine(msLocal, "sub", "2.txt")));
 
       Run(d => moClient.CopyFilesSetAsn("set", "copy", names, d));

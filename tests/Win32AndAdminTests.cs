@@ -48,8 +48,8 @@ namespace Telvovio.WsDms.Tests
     public void InitialiseChecksTheAdmin()
     {
       Assert.True(Admin().IsConnected);
-      GWsUserAdmin oAdmin = new GWsUserAdmin(AdminUrl, "admin", "wrong", null, null);
-      Assert.False(oAdmin.IsConnected);
+      GWsUserAdmin oAdmin = new GWsUserAdmin();
+      Assert.False(oAdmin.Initialise(AdminUrl, "admin", "wrong", null, null));
       Assert.Equal(1, oAdmin.ErrNum);
       Assert.NotEmpty(oAdmin.ErrText);
     }
