@@ -122,9 +122,10 @@ namespace WsDmsServer
         Must(s.UploadPath != null, "No upload started");
         string temp = s.UploadPath + ".upload", path = s.UploadPath;
         s.UploadPath = null;
-        if (new FileInfo(temp).Length != s.UploadSize)
+        bool whole = new FileInfo(temp).Length == s.UploadSize;
+        if (!whole)
           File.Delete(temp);
-        Must(File.Exists(temp), "Size differs from the size announced");
+        Must(whole, "Size differs from the size announced");
         File.Move(temp, path, true);
         hash = GWsdmsCommon.FileSHA1(path);
       });
