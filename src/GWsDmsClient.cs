@@ -316,9 +316,9 @@ namespace Telvovio.WsDms.Client
             if ((dtWrite - File.GetLastWriteTime(sLocalFile)).TotalSeconds < 1)
               continue;
           }
-          string sTarget = doDecrypt ? Path.GetTempFileName() : sLocalFile;
           if (!CanOverWrite && File.Exists(sLocalFile))
             return Fail("File exists : " + sLocalFile);
+          string sTarget = doDecrypt ? Path.GetTempFileName() : sLocalFile;
           if (!DownloadData(sTarget, sRemoteFolder, Files[i], null))
             return false;
           if (doDecrypt)
