@@ -64,17 +64,15 @@ namespace Telvovio.WsDms.Client
       {
         GWsDmsClient oWsDmsClient = CreateConnection(Server, User, Password);
         string[] sWords = StrWords.Split('|');
-        System.Data.DataTable oDataList = oWsDmsClient.FullTextSearch("", sWords);
+        System.Data.DataTable oDataList = oWsDmsClient.FullTextSearch(Path, sWords);
         if (oDataList != null && oDataList.Rows.Count > 0)
           foreach (System.Data.DataRow oRow in oDataList.Rows)
           {
             string sFile = "";
             try
             {
+              // Rows that are not strings throw here and are skipped through the empty value.
               sFile = (string)oRow["file"]; //cesta + soubor
-              // Keeps only the first 12 characters. Rows that are shorter, or not strings, throw
-              // here and are skipped through the empty value.
-              sFile = sFile.Substring(0, 12);
             }
             catch
             {

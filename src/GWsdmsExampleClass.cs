@@ -57,6 +57,8 @@ namespace Telvovio.WsDms.Client
           retVal = false;
         }
       }
+      else
+        ErrorMessage = ssServerError;
       return retVal;
     }
 
@@ -80,6 +82,7 @@ namespace Telvovio.WsDms.Client
         return false;
       }
 
+      DateTime opStart = DateTime.Now;
       // Upload each 2MB chunk
       int chunkSize = ((1000 * 1000) * 2);
       using (FileStream fs = new FileStream(localfilename, FileMode.Open, FileAccess.Read, FileShare.Read))
@@ -97,7 +100,6 @@ namespace Telvovio.WsDms.Client
       }
 
       //Finish upload
-      DateTime opStart = DateTime.Now;
       DateTime opEnd = DateTime.Now;
       string serverSHA1 = "";
 
@@ -116,9 +118,10 @@ namespace Telvovio.WsDms.Client
       return true;
     }
 
-    public static void DisconnectWsdms(string sTicket)
+    public static void DisconnectWsdms(string sTicket, string WsdmsUrl)
     {
       GWsDms dms = new GWsDms();
+      dms.Url = WsdmsUrl;
       dms.WsDisconnect(sTicket);
     }
   }

@@ -34,7 +34,7 @@ namespace Telvovio.WsDms.Tests
       Assert.True(GWsdmsExampleClass.UploadFileToWsdms(sTicket, Url, sFile, "cert", "big.bin", out sError), sError);
       Assert.Equal(GWsdmsCommon.FileSHA1(sFile), GWsdmsCommon.FileSHA1(Stored("cert/big.bin")));
 
-      GWsdmsExampleClass.DisconnectWsdms(sTicket);
+      GWsdmsExampleClass.DisconnectWsdms(sTicket, Url);
       Assert.False(GWsdmsExampleClass.UploadFileToWsdms(sTicket, Url, sFile, "cert", "big.bin", out sError));
     }
   }

@@ -9,11 +9,11 @@ using Xunit;
 namespace Telvovio.WsDms.Tests
 {
   /// <summary>
-  /// The stand-in server at its default address, on a new data folder, with one saved user.
+  /// The stand-in server, off its default address, on a new data folder, with one saved user.
   /// </summary>
   public class ServerFixture : IDisposable
   {
-    public const string Url = "http://localhost:5080/GWsDms.asmx", AdminUrl = "http://localhost:5080/GWsAdmin.asmx";
+    public const string Url = "http://localhost:5081/GWsDms.asmx", AdminUrl = "http://localhost:5081/GWsAdmin.asmx";
     public const string User = "user1", Password = "pass1";
     public static readonly string Root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
     private readonly Process moServer;
@@ -22,14 +22,14 @@ namespace Telvovio.WsDms.Tests
     {
       // tests/bin/<configuration>/net48 beside stubs/WsDmsServer/bin/<configuration>/net10.0
       DirectoryInfo oConfig = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')).Parent;
-      ProcessStartInfo oStart = new ProcessStartInfo("dotnet", "WsDmsServer.dll --AdminPassword secret --DataFolder " + Stored("") + " --CertificateFolder " + Root);
+      ProcessStartInfo oStart = new ProcessStartInfo("dotnet", "WsDmsServer.dll --Urls http://127.0.0.1:5081 --AdminPassword secret --DataFolder " + Stored("") + " --CertificateFolder " + Root);
       oStart.WorkingDirectory = Path.Combine(oConfig.Parent.Parent.Parent.FullName, "stubs/WsDmsServer/bin", oConfig.Name, "net10.0");
       oStart.UseShellExecute = false;
       moServer = Process.Start(oStart);
       for (int i = 0; ; i++)
         try
         {
-          new GWsAdmin().Ping();
+          new GWsAdmin { Url = AdminUrl }.Ping();
           break;
         }
         catch when (i < 120)

@@ -40,7 +40,8 @@ namespace Telvovio.WsDms.Tests
       Upload("search/first-document.txt", User, Password, 1, "Alpha and beta");
       Upload("search/deeper/second-document.txt", User, Password, 1, "BETA then alpha");
       Upload("search/third.txt", User, Password, 1, "alpha only");
-      Assert.Equal("+search/deepe|search/first", GWin32Support.Search(Url, User, Password, "", "alpha|beta"));
+      Assert.Equal("+search/deeper/second-document.txt|search/first-document.txt", GWin32Support.Search(Url, User, Password, "", "alpha|beta"));
+      Assert.Equal("+search/deeper/second-document.txt", GWin32Support.Search(Url, User, Password, "search/deeper", "alpha|beta"));
       Assert.StartsWith("+-Connection error : ", GWin32Support.Search(Url, User, "wrong", "", "alpha"));
     }
 
