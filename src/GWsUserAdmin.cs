@@ -16,7 +16,7 @@ namespace Telvovio.WsDms.Client
     private string msAdminPass = "";
     private System.Net.ICredentials moCredentials;
     private System.Net.IWebProxy moProxy;
-    private Telvovio.WsDms.Client.WsAdmin.GWsAdmin msWsAdmin;
+    private Telvovio.WsDms.Client.WsAdmin.GWsAdmin moWsAdmin;
     private int mnErrNum = 0;
     private string msErrText = "";
     #endregion members
@@ -42,15 +42,15 @@ namespace Telvovio.WsDms.Client
       this.moCredentials = aCredentials;
       this.moProxy = aProxy;
 
-      msWsAdmin = new Telvovio.WsDms.Client.WsAdmin.GWsAdmin();
-      msWsAdmin.Url = aUrl;
+      moWsAdmin = new Telvovio.WsDms.Client.WsAdmin.GWsAdmin();
+      moWsAdmin.Url = aUrl;
 
       if (moCredentials != null)
-        msWsAdmin.Credentials = moCredentials;
+        moWsAdmin.Credentials = moCredentials;
       if (moProxy != null)
-        msWsAdmin.Proxy = moProxy;
+        moWsAdmin.Proxy = moProxy;
 
-      // Ping runs before CheckAdmin because both need msWsAdmin, and an unreachable server fails
+      // Ping runs before CheckAdmin because both need moWsAdmin, and an unreachable server fails
       // with no admin error text.
       if (WS_Ping())  //overime spojeni
       {
@@ -58,13 +58,13 @@ namespace Telvovio.WsDms.Client
           return true;
         else
         {
-          msWsAdmin = null;
+          moWsAdmin = null;
           return false;
         }
       }
       else
       {
-        msWsAdmin = null;
+        moWsAdmin = null;
         return false;
       }
     }
@@ -75,13 +75,13 @@ namespace Telvovio.WsDms.Client
     public bool WS_Ping()
     { // jednoduche overeni spojeni
       // Treats the service as valid only when the ping reply starts with "GWsAdmin".
-      return (this.IsConnected && msWsAdmin.Ping().StartsWith("GWsAdmin"));
+      return (this.IsConnected && moWsAdmin.Ping().StartsWith("GWsAdmin"));
     }
 
     //----------------------------------------------------
     public bool WS_CheckAdmin()
     { // jednoduche overeni spojeni z hlediska referencniho admina
-      return (this.IsConnected && msWsAdmin.CheckAdmin(msAdminName, msAdminPass, out mnErrNum, out msErrText));
+      return (this.IsConnected && moWsAdmin.CheckAdmin(msAdminName, msAdminPass, out mnErrNum, out msErrText));
     }
     //----------------------------------------------------
     public int WS_GetAllUsers(out string[] users, out bool[] enabled)
@@ -90,7 +90,7 @@ namespace Telvovio.WsDms.Client
       enabled = new bool[0];
       if (IsConnected)
       {
-        if (msWsAdmin.GetAllUsers(msAdminName, msAdminPass, out users, out enabled, out mnErrNum, out msErrText))
+        if (moWsAdmin.GetAllUsers(msAdminName, msAdminPass, out users, out enabled, out mnErrNum, out msErrText))
           return users.Length;
         else
           return -2;
@@ -103,7 +103,7 @@ namespace Telvovio.WsDms.Client
       UserDef = null;
       if (IsConnected)
       {
-        if (msWsAdmin.GetUserDef(msAdminName, msAdminPass, usrname, out UserDef, out mnErrNum, out msErrText))
+        if (moWsAdmin.GetUserDef(msAdminName, msAdminPass, usrname, out UserDef, out mnErrNum, out msErrText))
           return true;
         else
           return false;
@@ -115,7 +115,7 @@ namespace Telvovio.WsDms.Client
     {
       if (IsConnected)
       {
-        if (msWsAdmin.SaveUserDef(msAdminName, msAdminPass, UserDef, out mnErrNum, out msErrText))
+        if (moWsAdmin.SaveUserDef(msAdminName, msAdminPass, UserDef, out mnErrNum, out msErrText))
           return true;
         else
           return false;
@@ -127,7 +127,7 @@ namespace Telvovio.WsDms.Client
     {
       if (IsConnected)
       {
-        if (msWsAdmin.UserExists(msAdminName, msAdminPass, sUserName, out mnErrNum, out msErrText))
+        if (moWsAdmin.UserExists(msAdminName, msAdminPass, sUserName, out mnErrNum, out msErrText))
           return true;
         else
           return false;
@@ -139,7 +139,7 @@ namespace Telvovio.WsDms.Client
     {
       if (IsConnected)
       {
-        if (msWsAdmin.EnableDisableUser(msAdminName, msAdminPass, sUserName, false, out mnErrNum, out msErrText))
+        if (moWsAdmin.EnableDisableUser(msAdminName, msAdminPass, sUserName, false, out mnErrNum, out msErrText))
           return true;
         else
           return false;
@@ -151,7 +151,7 @@ namespace Telvovio.WsDms.Client
     {
       if (IsConnected)
       {
-        if (msWsAdmin.EnableDisableUser(msAdminName, msAdminPass, sUserName, true, out mnErrNum, out msErrText))
+        if (moWsAdmin.EnableDisableUser(msAdminName, msAdminPass, sUserName, true, out mnErrNum, out msErrText))
           return true;
         else
           return false;
@@ -166,7 +166,7 @@ namespace Telvovio.WsDms.Client
     {
       get
       {
-        return (msWsAdmin != null);
+        return (moWsAdmin != null);
       }
     }
     //----------------------------------------------------
