@@ -44,8 +44,8 @@ namespace Telvovio.WsDms.Client
     /// Starts as true because the short DownloadFilesSetAsn overload passes true for overwrite.
     /// </summary>
     private bool m_bCanOverWrite = true;
-    private bool m_bUloadSystemFiles;
-    private int m_nUploadChungSize = 2;
+    private bool m_bUploadSystemFiles;
+    private int m_nUploadChunkSize = 2;
     private ProcessFileDelegate m_oProcDelegate;
     private bool m_bdoEncrypt;
     #endregion Private members
@@ -84,13 +84,13 @@ namespace Telvovio.WsDms.Client
       CallDelegate(m_oProcDelegate, C_STOP_DELEGATE, 100);
     }
 
-    public void UploadFolderAsn(string sLocalFolder, string sRemoteFolder, bool Recursive, bool CanOverWriteFolder, bool UloadSystemFiles, ProcessFileDelegate procDelegate)
+    public void UploadFolderAsn(string sLocalFolder, string sRemoteFolder, bool Recursive, bool CanOverWriteFolder, bool UploadSystemFiles, ProcessFileDelegate procDelegate)
     {
       m_sLocalFolder = sLocalFolder;
       m_sRemoteFolder = sRemoteFolder;
       m_bRecursive = Recursive;
       m_bCanOverWriteFolder = CanOverWriteFolder;
-      m_bUloadSystemFiles = UloadSystemFiles;
+      m_bUploadSystemFiles = UploadSystemFiles;
       m_oProcDelegate = procDelegate;
       thread = new Thread(new ThreadStart(UploadFolderAsnThreadProc));
       thread.Start();
@@ -99,7 +99,7 @@ namespace Telvovio.WsDms.Client
     private void UploadFolderAsnThreadProc()
     {
       CallDelegate(m_oProcDelegate, C_START_DELEGATE, 0);
-      if (!UploadFolder(m_sLocalFolder, m_sRemoteFolder, m_bRecursive, m_bCanOverWriteFolder, m_bUloadSystemFiles, m_oProcDelegate))
+      if (!UploadFolder(m_sLocalFolder, m_sRemoteFolder, m_bRecursive, m_bCanOverWriteFolder, m_bUploadSystemFiles, m_oProcDelegate))
         CallDelegate(m_oProcDelegate, C_MESSAGE + "|" + msErrorText, 100);
       // Sent even when the upload failed, so the caller refreshes the remote folder after a
       // partial upload.
@@ -115,13 +115,13 @@ namespace Telvovio.WsDms.Client
       UploadFilesSetAsn(sRemoteFolder, localFiles, doEncrypt, 2 ,procDelegate);
     }
 
-    public void UploadFilesSetAsn(string sRemoteFolder, string[] localFiles, bool doEncrypt, int UploadChungSize, ProcessFileDelegate procDelegate)
+    public void UploadFilesSetAsn(string sRemoteFolder, string[] localFiles, bool doEncrypt, int UploadChunkSize, ProcessFileDelegate procDelegate)
     {
       m_sRemoteFolder = sRemoteFolder;
       m_oLocalFiles = localFiles;
       m_oProcDelegate = procDelegate;
       m_bdoEncrypt = doEncrypt;
-      m_nUploadChungSize = UploadChungSize;
+      m_nUploadChunkSize = UploadChunkSize;
       thread = new Thread(new ThreadStart(UploadFilesSetAsnThreadProc));
       thread.Start();
     }
@@ -159,7 +159,7 @@ namespace Telvovio.WsDms.Client
             CallDelegateSendKey(m_oProcDelegate, m_sRemoteFolder + "|" + fiSingle.Name, skey);
           }
           else
-            bret = UploadFile(sLocalfile, m_sRemoteFolder, fiSingle.Name, true, m_nUploadChungSize);
+            bret = UploadFile(sLocalfile, m_sRemoteFolder, fiSingle.Name, true, m_nUploadChunkSize);
 
           // The first failure stops the remaining files, and files already uploaded stay on the
           // server.
