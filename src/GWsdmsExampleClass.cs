@@ -32,7 +32,7 @@ namespace Telvovio.WsDms.Client
       int algorithm;
       string subject;
       // The subject and algorithm produced here are reused as ref arguments to Decrypt.
-      new GSignature().Sign(D2, new GCertificate[] { certificate }, DateTime.Now, true, GHashAlgEnum.GHashAlgDefault, (GTimeStampInfo)null, out signature, out algorithm, out subject);
+      new GSignature().Sign(D2, new GCertificate[] { certificate }, DateTime.Now, true, GHashAlgEnum.GHashAlgDefault, null, out signature, out algorithm, out subject);
       string receivedS1 = System.Convert.ToBase64String(signature);
 
       //connect user
@@ -43,7 +43,7 @@ namespace Telvovio.WsDms.Client
         byte[] T2 = System.Convert.FromBase64String(receivedS2);
 
         //crypt T2
-        GCrypSupport cryp = new GCrypSupport((IGSecServiceLog)null);
+        GCrypSupport cryp = new GCrypSupport(null);
         byte[] T1 = null;
 
         if (cryp.Decrypt(T2, certificate, ref T1, ref algorithm, ref subject))
