@@ -37,8 +37,8 @@ namespace Telvovio.WsDms.Client
 
       //connect user
       string receivedS2;
-      string ssServerError;
-      if (dms.WsConnectSession(receivedS1, out receivedS2, out ssServerError))
+      string sServerError;
+      if (dms.WsConnectSession(receivedS1, out receivedS2, out sServerError))
       {
         byte[] T2 = System.Convert.FromBase64String(receivedS2);
 
@@ -53,12 +53,12 @@ namespace Telvovio.WsDms.Client
         }
         else
         {
-          ErrorMessage = ssServerError;
+          ErrorMessage = sServerError;
           retVal = false;
         }
       }
       else
-        ErrorMessage = ssServerError;
+        ErrorMessage = sServerError;
       return retVal;
     }
 
