@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using Telvovio.Security.Service;
-using Telvovio.General.ApplicationInterface;
 using Telvovio.WsDms.Client.WsDmsServerInterface;
 using Telvovio.WsDms.Common;
 
